@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace LycansMods.Shared
+{
+    /// <summary>
+    /// Une portée commune pour les sources de bruit : chaque bruit émis a une
+    /// position, un rayon et une échéance ; des zones de silence peuvent être
+    /// publiées.
+    /// </summary>
+    public static class SoundFieldHooks
+    {
+        /// <summary>
+        /// A struct, so List.Remove matches by value and takes out the first entry with the same
+        /// position, radius and expiry time.
+        /// </summary>
+        private struct Noise
+        {
+            public Vector3 Position;
+            public float Radius;
+            public float Until;
+        }
+
+        private const string NoiseKey = "lycans.sound.noises";
+        private const string SilenceKey = "lycans.sound.silence";
+
+        public static void EmitNoise(Vector3 position, float radius, float until)
+        {
+            // Until is an absolute time compared with the now passed to IsNoiseNear, so both must
+            // use the same clock.
+            Noises().Add(new Noise { Position = position, Radius = radius, Until = until });
+        }
+
+        /// <summary>La source du bruit audible à ce point (la plus proche), ou false.</summary>
+        public static bool IsNoiseNear(Vector3 position, float now, out Vector3 source)
+        {
+            source = default(Vector3);
+            var nearest = float.MaxValue;
+            // Loops over a copy so expired noises can be removed from the shared list during the
+            // loop.
+            foreach (var noise in Noises().ToArray())
+            {
+                // Expired noises are pruned only here, when a query runs. A noise stays audible at
+                // exactly now == Until.
+                if (now > noise.Until)
+                {
+                    Noises().Remove(noise);
+                    continue;
+                }
+
+                var distance = Vector3.Distance(position, noise.Position);
+                // Inclusive radius: a listener exactly at the radius hears it. The closest source
+                // wins.
+                if (distance <= noise.Radius && distance < nearest)
+                {
+                    nearest = distance;
+                    source = noise.Position;
+                }
+            }
+            // The sentinel value stays unchanged only when no noise was in range.
+            return nearest < float.MaxValue;
+        }
+
+        public static void PublishSilence(Func<Vector3, bool> inside)
+        {
+            AppDomain.CurrentDomain.SetData(SilenceKey, inside);
+        }
+
+        public static bool IsSilent(Vector3 position)
+        {
+            var inside = AppDomain.CurrentDomain.GetData(SilenceKey) as Func<Vector3, bool>;
+            // With no published function, no position is silent.
+            return inside != null && inside(position);
+        }
+
+        private static List<Noise> Noises()
+        {
+            var noises = AppDomain.CurrentDomain.GetData(NoiseKey) as List<Noise>;
+            if (noises != null)
+            {
+                return noises;
+            }
+
+            noises = new List<Noise>();
+            AppDomain.CurrentDomain.SetData(NoiseKey, noises);
+            return noises;
+        }
+    }
+}
