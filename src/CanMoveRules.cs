@@ -27,9 +27,9 @@ namespace LycansMods.Shared
             {
                 // The cast fails if Run was not used to fill "player".
                 CanMoveDecision decision = step((PlayerController)data["player"]);
-                // Unchanged leaves the data as it is and does not cancel, so lower-priority rules
+                // NoOpinion leaves the data as it is and does not cancel, so lower-priority rules
                 // still run.
-                if (decision == CanMoveDecision.Unchanged) return;
+                if (decision == CanMoveDecision.NoOpinion) return;
                 data[DecisionKey] = Boxed[(int)decision];
                 // Setting cancel stops the pipeline, so the first rule that decides wins.
                 data["cancel"] = HookPipeline.True;

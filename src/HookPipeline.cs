@@ -4,12 +4,6 @@ using BepInEx;
 
 namespace LycansMods.Shared
 {
-    public enum HookPhase
-    {
-        Before,
-        After
-    }
-
     /// <summary>
     /// Point d'entrée unique pour étendre le jeu depuis un plugin.
     ///

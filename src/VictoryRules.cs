@@ -67,8 +67,8 @@ namespace LycansMods.Shared
             HookPipeline.Register(Method, priority, owner, HookPhase.Before, delegate(IDictionary<string, object> d)
             {
                 var decision = step(new VictoryContext(d));
-                // None leaves the decision and cancel untouched, so later steps still get a say.
-                if (decision == VictoryDecision.None)
+                // NoOpinion leaves the decision and cancel untouched, so later steps still get a say.
+                if (decision == VictoryDecision.NoOpinion)
                 {
                     return;
                 }
