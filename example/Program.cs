@@ -48,6 +48,7 @@ static class Program
             case "primary": session.Frame(true, false); break;
             case "secondary": session.Frame(false, true); break;
             case "wait": session.Wait(float.Parse(arg)); break;
+            case "send": session.Local.Rpc_VoteForPlayer(Find(arg).Ref); session.Frame(false, false); break;
             case "kill": Find(arg).IsDead = true; session.Frame(false, false); break;
             case "f1": StandIn.PressKey(KeyCode.F1); session.Frame(false, false); break;
             case "click":
@@ -80,7 +81,7 @@ static class Program
             PlayerController faced = session.Players.FirstOrDefault(o => o != p &&
                 Vector3.Distance(p.transform.forward, Direction(p, o)) < 0.01f);
             Console.WriteLine("  " + p.PlayerData.Username + (p.IsDead ? " (dead)" : "") + ": vote " +
-                (p.IdVoted == -2 ? "skip" : voted != null ? voted.PlayerData.Username : "none") + ", count " + count +
+                (p.IdVoted == -2 ? "skip" : voted != null ? voted.PlayerData.Username : "none") + (p.IsDead ? "" : ", count " + count) +
                 (p.IsVoting ? ", voting pose" : "") + ", faces " + (faced != null ? faced.PlayerData.Username : "ahead"));
         }
         int n = 0;

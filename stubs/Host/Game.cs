@@ -287,10 +287,11 @@ public class GameSession
         return Players.Find(p => string.Equals(p.PlayerData.Username, name, StringComparison.OrdinalIgnoreCase));
     }
 
-    /// <summary>Another player's inputs are read from now on.</summary>
+    /// <summary>Another player's inputs are read from now on; their your-vote box starts empty.</summary>
     public void SetLocal(PlayerController player)
     {
         Runner.LocalPlayer = player.Ref;
+        Game.gameUI.YourVote = "";
         player.Spawned();
     }
 
