@@ -27,6 +27,8 @@ namespace Tests
                 .GetField("s_dataStore", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (store != null)
                 lock (store) foreach (string key in new List<string>(store.Keys)) if (key.StartsWith("lycans.")) store.Remove(key);
+            // Log writes through the last plug-in's source once one has loaded: back to the plain console.
+            typeof(LycansMods.Shared.Log).GetField("_source", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             if (Directory.Exists(Paths.ConfigPath)) Directory.Delete(Paths.ConfigPath, true);
             Console.SetOut(_log);
         }

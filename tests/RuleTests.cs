@@ -23,7 +23,6 @@ namespace Tests
         [Fact]
         public void FailingStepIsLoggedAndLaterStepsStillRun()
         {
-            typeof(Log).GetField("_source", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var ran = new List<string>();
             HookPipeline.Register("M", 1, "bad", HookPhase.Before, d => { throw new InvalidOperationException("boom"); });
             HookPipeline.Register("M", 2, "b", HookPhase.Before, d => ran.Add("b"));
