@@ -33,7 +33,6 @@ namespace Fusion
         private readonly float _end;
         private readonly bool _running;
         private TickTimer(float end) { _end = end; _running = true; }
-        public static TickTimer None { get { return default(TickTimer); } }
         public bool IsRunning { get { return _running; } }
         public static TickTimer CreateFromSeconds(NetworkRunner runner, float delayInSeconds)
         {

@@ -31,7 +31,6 @@ namespace UnityEngine.Localization.Tables
     {
         public string Key { get; internal set; }
         public string Value { get; set; }
-        public string GetLocalizedString() { return Value; }
     }
 
     public class StringTable

@@ -43,6 +43,5 @@ namespace TMPro
         public int characterLimit { get; set; }
         public LineType lineType { get; set; }
         public TMP_FontAsset fontAsset { get; set; }
-        public string text { get; set; } = "";
     }
 }

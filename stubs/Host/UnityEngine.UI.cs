@@ -65,7 +65,6 @@ namespace UnityEngine.UI
     {
         public ColorBlock colors { get; set; }
         public Graphic targetGraphic { get; set; }
-        public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable

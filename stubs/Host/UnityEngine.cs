@@ -328,7 +328,7 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, F1 = 282 }
+    public enum KeyCode { None = 0, F1 = 282 }
 
     public static class Input
     {
