@@ -11,17 +11,9 @@ namespace LycansMods.Shared
     /// </summary>
     public static class SoundFieldHooks
     {
-        /// <summary>
-        /// A struct, so List.Remove matches by value and takes out the first entry with the same
-        /// position, radius and expiry time.
-        /// </summary>
-        private struct Noise
-        {
-            public Vector3 Position;
-            public float Radius;
-            public float Until;
-        }
-
+        // List<(Vector3 Position, float Radius, float Until)>: a tuple of types that every copy of
+        // this library shares, so each copy reads the same list. A struct, so List.Remove matches
+        // by value and takes out the first entry with the same position, radius and expiry time.
         private const string NoiseKey = "lycans.sound.noises";
         private const string SilenceKey = "lycans.sound.silence";
 
@@ -29,7 +21,7 @@ namespace LycansMods.Shared
         {
             // Until is an absolute time compared with the now passed to IsNoiseNear, so both must
             // use the same clock.
-            Noises().Add(new Noise { Position = position, Radius = radius, Until = until });
+            Noises().Add((position, radius, until));
         }
 
         /// <summary>La source du bruit audible à ce point (la plus proche), ou false.</summary>
@@ -74,15 +66,15 @@ namespace LycansMods.Shared
             return inside != null && inside(position);
         }
 
-        private static List<Noise> Noises()
+        private static List<(Vector3 Position, float Radius, float Until)> Noises()
         {
-            var noises = AppDomain.CurrentDomain.GetData(NoiseKey) as List<Noise>;
+            var noises = AppDomain.CurrentDomain.GetData(NoiseKey) as List<(Vector3 Position, float Radius, float Until)>;
             if (noises != null)
             {
                 return noises;
             }
 
-            noises = new List<Noise>();
+            noises = new List<(Vector3 Position, float Radius, float Until)>();
             AppDomain.CurrentDomain.SetData(NoiseKey, noises);
             return noises;
         }

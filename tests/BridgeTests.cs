@@ -493,6 +493,20 @@ namespace Tests
         }
 
         [Fact]
+        public void NoisesReachOtherMods()
+        {
+            // Another copy of the library puts its noise list under the key before this copy emits.
+            var shared = new List<(Vector3, float, float)> { (new Vector3(3, 0, 0), 2f, 20f) };
+            AppDomain.CurrentDomain.SetData("lycans.sound.noises", shared);
+            SoundFieldHooks.EmitNoise(Vector3.zero, 5f, 10f);
+            Vector3 src;
+            Assert.True(SoundFieldHooks.IsNoiseNear(new Vector3(2.5f, 0, 0), 5f, out src));
+            Assert.Equal(new Vector3(3, 0, 0), src);
+            Assert.Equal(2, shared.Count);
+            Assert.Same(shared, Key("lycans.sound.noises"));
+        }
+
+        [Fact]
         public void WeatherCurrentForceTemperaturesAndRegistryReachOtherMods()
         {
             Assert.Equal(-1, WeatherHooks.Current);
