@@ -40,13 +40,13 @@ namespace LycansMods.Shared
 
             // Chapters come in the order of their first mod; mods keep their registration order.
             var chapters = new List<string>();
-            ArrayList mods = ModConfigRegistry.Mods();
-            foreach (Hashtable mod in mods.ToArray())
+            object[] mods = ModConfigRegistry.Mods().ToArray();
+            foreach (Hashtable mod in mods)
                 if (!chapters.Contains((string)mod["chapter"])) chapters.Add((string)mod["chapter"]);
             foreach (string chapter in chapters)
             {
                 BookUi.Text(list, chapter, 28f, BookUi.Red, FontStyles.Bold).Size(38f);
-                foreach (Hashtable mod in mods.ToArray())
+                foreach (Hashtable mod in mods)
                     if ((string)mod["chapter"] == chapter) AddMod(list, mod);
             }
             return canvas;
