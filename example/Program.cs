@@ -55,7 +55,6 @@ static class Program
                 PanelItems().OfType<Button>().ElementAt(int.Parse(arg) - 1).onClick.Invoke();
                 session.Frame(false, false);
                 break;
-            case "start": session.Frame(false, false); break;
             default: throw new ArgumentException("unknown action: " + w[0]);
         }
     }
