@@ -17,10 +17,10 @@ namespace LycansMods.Shared
         private const string CountKey = "lycans.mods.cursor.count";
         private const string PreviousKey = "lycans.mods.cursor.previous";
         /// <summary>
-        /// This lock only covers callers in this assembly; the count itself is shared through the
-        /// AppDomain.
+        /// The count is shared through the AppDomain, so every loaded copy of the library locks the
+        /// AppDomain itself.
         /// </summary>
-        private static readonly object Lock = new object();
+        private static readonly object Lock = AppDomain.CurrentDomain;
 
         /// <summary>Libère le curseur pour un panneau ; l'état d'avant est mémorisé au premier.</summary>
         public static void Request()

@@ -232,6 +232,7 @@ namespace LycansMods.Shared
         // Boîtes partagées : Box() les renvoie sans jamais en créer de nouvelle.
         public static readonly object True = true;
         public static readonly object False = false;
-        private static readonly object Lock = new object();
+        // Shared by every loaded copy of the library, like the state it guards.
+        private static readonly object Lock = AppDomain.CurrentDomain;
     }
 }

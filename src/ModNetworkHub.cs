@@ -16,7 +16,8 @@ namespace LycansMods.Shared
     /// </summary>
     public static class ModNetworkHub
     {
-        private static readonly object Lock = new object();
+        // Shared by every loaded copy of the library, like the state it guards.
+        private static readonly object Lock = AppDomain.CurrentDomain;
 
         private const string RegisteredTypesKey = "lycans.mods.network.types";
         private const string HookInstalledKey = "lycans.mods.network.hookinstalled";

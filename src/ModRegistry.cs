@@ -10,7 +10,9 @@ namespace LycansMods.Shared
     /// </summary>
     public static class ModRegistry
     {
-        private static readonly object Lock = new object();
+        // The collections are shared through the AppDomain, so every loaded copy of the library
+        // locks the AppDomain itself, the one object they all see.
+        private static readonly object Lock = AppDomain.CurrentDomain;
 
         private const string CapabilitiesKey = "lycans.mods.capabilities";
         private const string SubscribersKey = "lycans.mods.subscribers";

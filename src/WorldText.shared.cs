@@ -51,8 +51,8 @@ namespace LycansMods.Shared
         /// <summary>Police du jeu (FOT CocoGothic, celle des labels de l'EndScreen), avec repli.</summary>
         private static TMP_FontAsset Font()
         {
-            // The font is cached after the first success; a null result is retried on every call
-            // until one is found.
+            // Only the game's font is cached; until it is found, every call looks for it again
+            // and uses a fallback that is not kept.
             if (_font != null) return _font;
             GameUI ui = GameManager.Instance != null ? GameManager.Instance.gameUI : null;
             TextMeshProUGUI tip = ui != null && ui.actionShortcut != null
@@ -60,14 +60,14 @@ namespace LycansMods.Shared
             _font = tip != null ? tip.font : null;
             // Falls back to the TextMeshPro default asset when the game UI or its shortcut label
             // is not loaded yet.
-            if (_font == null) _font = TMP_Settings.defaultFontAsset;
-            if (_font == null)
+            TMP_FontAsset font = _font != null ? _font : TMP_Settings.defaultFontAsset;
+            if (font == null)
             {
                 // Last resort: any loaded font asset, taking the first one returned.
                 TMP_FontAsset[] all = Resources.FindObjectsOfTypeAll<TMP_FontAsset>();
-                _font = all.Length > 0 ? all[0] : null;
+                font = all.Length > 0 ? all[0] : null;
             }
-            return _font;
+            return font;
         }
     }
 }

@@ -76,9 +76,13 @@ namespace Tests
         public void SecondaryActionVotesAgainAndAgain()
         {
             Start();
+            var seen = new System.Collections.Generic.List<int>();
+            On.PlayerController.OnVoteChanged += (orig, changed) => { seen.Add(changed.Behaviour.IdVoted); orig(changed); };
             Act("Bob");
             Assert.Equal(P("Bob").Ref.PlayerId, P("Alice").IdVoted);
             Act("Carol");
+            // A press aimed at a player is that vote alone: no skip passes first.
+            Assert.Equal(new[] { P("Bob").Ref.PlayerId, P("Carol").Ref.PlayerId }, seen);
             Assert.Equal(P("Carol").Ref.PlayerId, P("Alice").IdVoted);
             Assert.Equal("Carol", Ui.YourVote);
             Act("Bob");

@@ -144,6 +144,9 @@ namespace LycansMod.ResetVote
             if (!GameManager.Instance.CanVote) return;
             // Already skipped: re-sending would only repeat the same RPC.
             if (self.IdVoted == SKIP_VOTE) return;
+            // A press aimed at a player the InteractRules step votes for is that vote, not a skip.
+            PlayerController aimed = self._targetObject != null ? self._targetObject.GetComponentInParent<PlayerController>() : null;
+            if (aimed != null && !aimed.IsDead && !(_noSelfVote.Value && aimed == self)) return;
 
             // Même retour visuel qu'un vote normal : la case se met à jour tout de suite.
             GameManager.Instance.gameUI.UpdateYourVote(
