@@ -42,9 +42,9 @@ namespace LycansMods.Shared
             // The icon is kept only if the font has its first character; a null font is trusted as
             // is. Otherwise the first letter of the title is shown, or "?" when the title is empty
             // too.
-            bool has = !string.IsNullOrEmpty(icon)
+            bool showIcon = !string.IsNullOrEmpty(icon)
                 && (_icon.font == null || _icon.font.HasCharacter(icon[0], true, false));
-            _icon.text = has ? icon
+            _icon.text = showIcon ? icon
                 : (string.IsNullOrEmpty(title) ? "?" : title.Substring(0, 1).ToUpperInvariant());
             _title.text = title;
             _title.color = color;
@@ -138,11 +138,11 @@ namespace LycansMods.Shared
 
         private static void Place(Placement placement)
         {
-            RectTransform t = (GameManager.Instance != null && GameManager.Instance.gameUI != null)
+            RectTransform anchor = (GameManager.Instance != null && GameManager.Instance.gameUI != null)
                 ? Anchor(GameManager.Instance.gameUI) : null;
             // Only StaminaRight follows an anchor; without one it falls back to the ScreenCenter
             // position.
-            RectTransform target = placement == Placement.StaminaRight ? t : null;
+            RectTransform target = placement == Placement.StaminaRight ? anchor : null;
             RectTransform parent = _root.parent as RectTransform;
             if (parent == null) return;
             Canvas canvas = parent.GetComponentInParent<Canvas>();

@@ -46,9 +46,9 @@ namespace LycansMods.Shared
         public static ArrayList Pages() { return List(PagesKey); }
         private static ArrayList List(string key)
         {
-            ArrayList pages = AppDomain.CurrentDomain.GetData(key) as ArrayList;
-            if (pages == null) { pages = new ArrayList(); AppDomain.CurrentDomain.SetData(key, pages); }
-            return pages;
+            ArrayList list = AppDomain.CurrentDomain.GetData(key) as ArrayList;
+            if (list == null) { list = new ArrayList(); AppDomain.CurrentDomain.SetData(key, list); }
+            return list;
         }
 
         public static int Points(PlayerController player)

@@ -188,12 +188,12 @@ namespace LycansMods.Shared
             button.colors = colors;
             button.targetGraphic = image;
             if (onClick != null) button.onClick.AddListener(onClick);
-            var label_ = Text(image.transform, label, size, textColor, FontStyles.Normal, TextAlignmentOptions.Center);
-            label_.rectTransform.FillParent(8, 8, 2, 2);
+            var caption = Text(image.transform, label, size, textColor, FontStyles.Normal, TextAlignmentOptions.Center);
+            caption.rectTransform.FillParent(8, 8, 2, 2);
             // Labels stay on one line and end in an ellipsis instead of wrapping out of the
             // button.
-            label_.enableWordWrapping = false;
-            label_.overflowMode = TextOverflowModes.Ellipsis;
+            caption.enableWordWrapping = false;
+            caption.overflowMode = TextOverflowModes.Ellipsis;
             return button;
         }
 

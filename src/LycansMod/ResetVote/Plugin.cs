@@ -177,31 +177,31 @@ namespace LycansMod.ResetVote
 
             // Un joueur qui passe après avoir voté pour quelqu'un quitte la pose de vote.
             int playerId = player.Ref.PlayerId;
-            int lastVote = player.IdVoted;
+            int currentVote = player.IdVoted;
             // First change seen for a player has no history, so the current value stands in and no
             // pose change is triggered.
-            int previous = LastKnownVotes.TryGetValue(playerId, out int seen) ? seen : lastVote;
+            int previous = LastKnownVotes.TryGetValue(playerId, out int seen) ? seen : currentVote;
             // Example: previous 3 then SKIP_VOTE (-2) means this player was posing toward player 3
             // and must leave that pose.
-            if (previous >= 0 && lastVote == SKIP_VOTE)
+            if (previous >= 0 && currentVote == SKIP_VOTE)
             {
                 player.UpdateVoting(false);
             }
-            LastKnownVotes[playerId] = lastVote;
+            LastKnownVotes[playerId] = currentVote;
 
-            if (lastVote >= 0)
+            if (currentVote >= 0)
             {
                 player.UpdateVoting(true);
 
                 // The vote value is a player id, cast back to a PlayerRef to find the target.
-                PlayerController voted = PlayerRegistry.GetPlayer((PlayerRef)lastVote);
+                PlayerController voted = PlayerRegistry.GetPlayer((PlayerRef)currentVote);
                 if (voted != null)
                 {
                     player.transform.rotation = Quaternion.LookRotation(
                         voted.transform.position - player.transform.position);
                 }
             }
-            else if (lastVote == NO_VOTE)
+            else if (currentVote == NO_VOTE)
             {
                 player.UpdateVoting(false);
             }
