@@ -214,7 +214,7 @@ namespace LycansMods.Shared
             content.offsetMin = content.offsetMax = Vector2.zero;
             // 10 px of right padding leaves room beside the content; 6 px at the bottom leaves
             // space after the last row.
-            var layout = Vertical(content.gameObject, spacing, new RectOffset(0, 10, 0, 6));
+            Vertical(content.gameObject, spacing, new RectOffset(0, 10, 0, 6));
             var fitter = content.gameObject.AddComponent<ContentSizeFitter>();
             // The content grows with its children, which gives ScrollRect a height to scroll over.
             fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
@@ -256,7 +256,7 @@ namespace LycansMods.Shared
             if (_rounded == null)
             {
                 const int S = 64;
-                float h = S / 2f, r = 16f;
+                float r = 16f;
                 var tex = new Texture2D(S, S, TextureFormat.RGBA32, false);
                 tex.wrapMode = TextureWrapMode.Clamp;
                 tex.filterMode = FilterMode.Bilinear;

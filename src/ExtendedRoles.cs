@@ -61,8 +61,7 @@ namespace LycansMods.Shared
 
         public static ExtendedRole Get(PlayerController player)
         {
-            // player.Index is converted to int to match the int-keyed bridge.
-            return player == null ? ExtendedRole.None : Get((int)player.Index);
+            return player == null ? ExtendedRole.None : Get(player.Index);
         }
 
         /// <summary>
@@ -170,7 +169,7 @@ namespace LycansMods.Shared
             // cannot be told apart from none.
             if (player == null) return ExtendedRole.Villager;
             var get = AppDomain.CurrentDomain.GetData(SecondaryGetKey) as Func<int, int>;
-            return get == null ? ExtendedRole.Villager : (ExtendedRole)get((int)player.Index);
+            return get == null ? ExtendedRole.Villager : (ExtendedRole)get(player.Index);
         }
 
         /// <summary>Le joueur joue-t-il ce rôle (principal OU secondaire) ?</summary>

@@ -12,7 +12,7 @@ namespace LycansMods.Shared
         private static NetworkRunner Runner
         {
             // The null-conditional returns null when there is no GameManager.Instance.
-            get { return ((SimulationBehaviour)GameManager.Instance)?.Runner; }
+            get { return GameManager.Instance?.Runner; }
         }
 
         /// <summary>En partie, serveur, hors transition en cours et partie non finie.</summary>

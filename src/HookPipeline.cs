@@ -53,8 +53,7 @@ namespace LycansMods.Shared
                     Log.Error("[HookPipeline] " + message);
                 }
 
-                var entry = Tuple.Create(priority, owner, (int)phase, step);
-                list.Add(entry);
+                list.Add(Tuple.Create(priority, owner, (int)phase, step));
                 // The sort keeps each method's list in rising priority order, which Active and
                 // Describe rely on.
                 list.Sort((a, b) => a.Item1.CompareTo(b.Item1));

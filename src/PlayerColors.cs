@@ -35,7 +35,7 @@ namespace LycansMods.Shared
             }
             // Falls back to Get, which in turn falls back to the player index.
             return AppDomain.CurrentDomain.GetData(ShownKey) is Func<int, int> shown
-                ? shown((int)player.Index)
+                ? shown(player.Index)
                 : Get(player);
         }
 
@@ -46,7 +46,7 @@ namespace LycansMods.Shared
             {
                 if (AppDomain.CurrentDomain.GetData(DisguiseKey) is Action<int, int> disguise)
                 {
-                    disguise((int)player.Index, color);
+                    disguise(player.Index, color);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace LycansMods.Shared
                 return 0;
             }
             return AppDomain.CurrentDomain.GetData(GetKey) is Func<int, int> get
-                ? get((int)player.Index)
+                ? get(player.Index)
                 : player.Index;
         }
 
@@ -80,7 +80,7 @@ namespace LycansMods.Shared
             {
                 if (AppDomain.CurrentDomain.GetData(SetKey) is Action<int, int> set)
                 {
-                    set((int)player.Index, color);
+                    set(player.Index, color);
                 }
             }
         }

@@ -119,10 +119,10 @@ namespace LycansMods.Shared
             // replaces the entry.
             Definitions()[key] = new object[] { label, werewolf, select, setVisible, setColor, animator };
 
-            // The extra animator is registered under "skin." + key. A null player gives null, and
-            // the player's Index is cast to int before the skin's animator is called.
+            // The extra animator is registered under "skin." + key. A null player gives null; any
+            // other player is handed to the skin's animator by Index.
             CustomAnimations.RegisterExtraAnimator("skin." + key, p =>
-                p == null ? null : animator((int)p.Index));
+                p == null ? null : animator(p.Index));
         }
 
         /// <summary>

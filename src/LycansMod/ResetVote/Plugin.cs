@@ -91,8 +91,7 @@ namespace LycansMod.ResetVote
 
                 // Reprend l'affichage d'un vote normal (nom dans la barre du jeu).
                 GameUI ui = GameManager.Instance.gameUI;
-                NetworkPlayerData data = target.PlayerData;
-                ui.UpdateYourVote(data.Username.ToString());
+                ui.UpdateYourVote(target.PlayerData.Username.ToString());
 
                 ctx.Player.Rpc_VoteForPlayer(target.Ref);
                 // Marks the click as consumed so later rules do not act on it too.
