@@ -20,7 +20,7 @@ namespace LycansMods.Shared
         /// </summary>
         private static readonly object[] Boxed = { 0, 1, 2 };
 
-        /// <summary>Déclare une règle de mouvement ; <b>Unchanged</b> laisse le jeu trancher.</summary>
+        /// <summary>Déclare une règle de mouvement ; <b>NoOpinion</b> laisse le jeu trancher.</summary>
         public static void Decide(int priority, string owner, Func<PlayerController, CanMoveDecision> step)
         {
             HookPipeline.Register(Method, priority, owner, HookPhase.Before, data =>

@@ -6,7 +6,7 @@ namespace LycansMods.Shared
     /// <summary>
     /// Texte 3D (label de carte, décompte, barre de progression…) construit de A à Z : on n'emprunte
     /// jamais un TextMesh du jeu, qui est accroché à un sol/mur et se fait détruire en chargeant une
-    /// zone (BUG #55). Le GameObject naît désactivé, se configure, puis s'active d'un coup : comme
+    /// zone. Le GameObject naît désactivé, se configure, puis s'active d'un coup : comme
     /// Awake() n'a lieu que là, le composant se trouve déjà configuré quand il s'initialise.
     /// </summary>
     public static class WorldText

@@ -18,7 +18,7 @@ namespace Tests
             return p;
         }
 
-        // ---- L1: what HookPipelineTests lacks ----
+        // ---- What HookPipelineTests lacks ----
 
         [Fact]
         public void FailingStepIsLoggedAndLaterStepsStillRun()
@@ -61,7 +61,7 @@ namespace Tests
             Assert.Empty(HookPipeline.Describe("Other"));
         }
 
-        // ---- L2: one job each, then the rules they rest on ----
+        // ---- One test per rule context, then the rules they rest on ----
 
         [Fact]
         public void InteractRulesHandleTheActionOnTheTargetFrozenAtTheCall()
